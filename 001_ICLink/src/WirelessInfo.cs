@@ -1,0 +1,30 @@
+namespace IC_Link
+{
+    /// <summary>
+    /// Holds the details of one wireless network. Every field starts as an empty string, so it is
+    /// never null unless set to null.
+    /// </summary>
+    public class WirelessInfo
+    {
+        public string SSID
+        {
+            get { return ssid_; }
+            set { ssid_ = value; }
+        }
+        public string Authentication
+        {
+            get { return authenticatoin_; }
+            set { authenticatoin_ = value; }
+        }
+        public string Encryption
+        {
+            get { return encryption_; }
+            set { encryption_ = value; }
+        }
+        private string ssid_ = string.Empty;
+
+        private string authenticatoin_ = string.Empty;
+
+        private string encryption_ = string.Empty;
+    }
+}
