@@ -8,11 +8,9 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 
 using IC_Link.Helper;
-using IC_Link.Params;
 
 using IWshRuntimeLibrary;
 using System.Text.RegularExpressions;
-using IC_Link.Thread;
 using System.Diagnostics;
 using System.Threading;
 

@@ -5,7 +5,7 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using IC_Link_Status.Helper;
+using IC_Link.Helper;
 using System.Threading;
 using System.IO;
 using IC_Link_Status.Properties;
