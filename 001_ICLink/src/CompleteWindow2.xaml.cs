@@ -94,6 +94,16 @@ namespace IC_Link
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
+
+            // Once shown, the loading dots run while the phone's hotspot name is pulled;
+            // success_action_getWifiInfo stops them and enables the buttons.
+            timer_ = new DispatcherTimer();
+            timer_.Interval = new TimeSpan(0, 0, 0, 0, 300);
+            timer_.Tick += new EventHandler(timer__Tick);
+            timer_.Start();
+
+            getWifiInfoWorker_.RunWorkerAsync(string.Format("{0} pull {1} \"{2}\"",
+                adbComandBegin, Properties.Resources.STRING_SSID_FILE_PATH, Path.Combine(app_.ADBPath, "ssid.txt")));
         }
 
         private void timer__Tick(object sender, EventArgs e)

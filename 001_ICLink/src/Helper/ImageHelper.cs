@@ -14,11 +14,11 @@ namespace IC_Link.Helper
 		/// </summary>
 		public static BitmapSource CreateBitmapSourceFromVisual( double width , double height , Visual visual , bool undoTransformation )
 		{
-			Rect bounds = VisualTreeHelper.GetDescendantBounds( visual );
-			if( double.IsNaN( width ) )
-				width = bounds.Width;
-			if( double.IsNaN( height ) )
-				height = bounds.Height;
+			FrameworkElement element = visual as FrameworkElement;
+			if( double.IsNaN( width ) && element != null )
+				width = element.ActualWidth;
+			if( double.IsNaN( height ) && element != null )
+				height = element.ActualHeight;
 
 			RenderTargetBitmap bitmap = new RenderTargetBitmap( (int)Math.Ceiling( width ) , (int)Math.Ceiling( height ) , 96 , 96 , PixelFormats.Pbgra32 );
 			if( undoTransformation ) {
