@@ -86,7 +86,8 @@ namespace IC_Link_Status
 
         private void SSIDCallback(string value)
         {
-            this.SSID = value;
+            // The app's polling thread raises this; the bindings are renewed on the UI thread.
+            this.Dispatcher.Invoke(new Action(() => { this.SSID = value; }));
         }
         public Window ParentWindow
         {

@@ -271,7 +271,7 @@ namespace IC_Link_Status
             this.WaitAnimation_.stop();
             this.WaitAnimation_.Visibility = System.Windows.Visibility.Collapsed;
             this.buttonCancel.Visibility = System.Windows.Visibility.Collapsed;
-            this.buttonYes.Visibility = System.Windows.Visibility.Collapsed;
+            this.buttonYes.Visibility = System.Windows.Visibility.Visible;
             this.buttonNo.Visibility = System.Windows.Visibility.Collapsed;
             this.buttonOK.Content = Properties.Resources.S_2_5_2;
             this.buttonOK.Visibility = System.Windows.Visibility.Visible;
