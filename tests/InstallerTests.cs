@@ -40,6 +40,8 @@ namespace ICLink.Tests
             string text = null;
             ManualResetEventSlim done = new ManualResetEventSlim();
             worker.SuccessCallback += result => { text = (string)result; done.Set(); };
+            // An adb server already runs: only kill-server makes the command start a fresh one.
+            File.WriteAllText(Path.Combine(standIns_.Phone, "server"), string.Empty);
 
             worker.RunWorkerAsync(standIns_.Adb + " devices");
             wait(done);
