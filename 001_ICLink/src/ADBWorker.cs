@@ -66,12 +66,16 @@ namespace IC_Link
 			process_.StartInfo.CreateNoWindow = true;
 
 			StringBuilder output = new StringBuilder();
+			// A null Data marks the end of a stream; both streams go into one text.
+			CountdownEvent streamsEnded = new CountdownEvent( 2 );
 			DataReceivedEventHandler handler = ( object sender, DataReceivedEventArgs e ) =>
 			{
-				if( e.Data != null ) {
-					lock( output ) {
-						output.AppendLine( e.Data );
-					}
+				if( e.Data == null ) {
+					streamsEnded.Signal();
+					return;
+				}
+				lock( output ) {
+					output.AppendLine( e.Data );
 				}
 			};
 			process_.OutputDataReceived += handler;
@@ -85,16 +89,16 @@ namespace IC_Link
 				process_.BeginErrorReadLine();
 
 				if( isUsingKillServer_ ) {
-					// The adb path is the command's first token, quoted as callers write it.
-					int end = command.StartsWith( "\"" ) ? command.IndexOf( '"' , 1 ) + 1 : command.IndexOf( ' ' );
-					process_.StandardInput.WriteLine( ( end > 0 ? command.Substring( 0 , end ) : command ) + " kill-server" );
+					// The adb path is the command's first token, quoted as every caller writes it.
+					process_.StandardInput.WriteLine( command.Substring( 0 , command.IndexOf( '"' , 1 ) + 1 ) + " kill-server" );
 				}
 				process_.StandardInput.WriteLine( command );
 				process_.StandardInput.WriteLine( "exit" );
 
-				// Once the shell has exited, the parameterless wait lets the last lines arrive.
+				// Once the shell has exited, its last lines are given a moment to arrive; an adb
+				// server started meanwhile may hold the streams open, so the wait is bounded.
 				if( process_.WaitForExit( timeout_ ) )
-					process_.WaitForExit();
+					streamsEnded.Wait( 1000 );
 			}
 			finally
 			{
