@@ -117,6 +117,9 @@ namespace IC_Link
                 if (w != null) {
                     this.isPressed_ = true;
                     w.DragMove();
+                    // DragMove returns once the button is released, and that release raises no
+                    // MouseLeftButtonUp, so the dragged position is stored here.
+                    this.OnMouseLeftButtonUp(sender, e);
                 }
             }
         }
