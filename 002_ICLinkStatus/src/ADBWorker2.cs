@@ -123,9 +123,12 @@ namespace IC_Link_Status
 					process_.BeginOutputReadLine();
 					process_.BeginErrorReadLine();
 					// "exit" ends cmd.exe after the queued commands, so WaitForExit can return
-					// before timeout_.
+					// before timeout_; once it has, the last lines are given up to 1000 ms to arrive.
 					process_.StandardInput.WriteLine("exit");
-					process_.WaitForExit(timeout_);
+					if (process_.WaitForExit(timeout_))
+					{
+						outputWaitHandle.WaitOne(1000);
+					}
 				}
 				catch (Exception e)
 				{

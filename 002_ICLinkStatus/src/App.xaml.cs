@@ -494,9 +494,13 @@ namespace IC_Link_Status
                 cmd.BeginOutputReadLine();
                 cmd.BeginErrorReadLine();
 
-                // "exit" makes cmd end after adb has run. WaitForExit bounds the wait at 3000 ms.
+                // "exit" makes cmd end after adb has run. WaitForExit bounds the wait at 3000 ms;
+                // once cmd has exited, the last lines are given up to 1000 ms to arrive.
                 cmd.StandardInput.WriteLine("exit");
-                cmd.WaitForExit(3000);
+                if (cmd.WaitForExit(3000))
+                {
+                    outputWaitHandle.WaitOne(1000);
+                }
             }
             catch (Exception e)
             {
@@ -800,6 +804,14 @@ namespace IC_Link_Status
             if (e.LeftButton == MouseButtonState.Pressed && !this.IsConnected)
             {
                 Window win = sender as Window;
+                if (win != null)
+                {
+                    this.isPressed_ = true;
+                    win.DragMove();
+                    // DragMove returns once the button is released, and that release raises no
+                    // MouseLeftButtonUp, so the dragged position is stored here.
+                    this.OnMouseLeftButtonUp(sender, e);
+                }
             }
         }
 
@@ -808,6 +820,12 @@ namespace IC_Link_Status
             if (this.isPressed_)
             {
                 Window win = sender as Window;
+                if (win != null)
+                {
+                    this.GlobalWindowTop = win.Top;
+                    this.GlobalWindowLeft = win.Left;
+                    this.isPressed_ = false;
+                }
             }
         }
 

@@ -1,4 +1,6 @@
+using System;
 using System.Windows;
+using System.Windows.Input;
 
 namespace IC_Link_Status
 {
@@ -15,6 +17,8 @@ namespace IC_Link_Status
             InitializeComponent();
             this.userEnableHotspotControl_.ParentWindow = this;
             this.userEnableHotspotControl_.FailedCount = 0;
+            this.MouseLeftButtonDown += new MouseButtonEventHandler(this.app_.OnMouseLeftButtonDown);
+            this.MouseLeftButtonUp += new MouseButtonEventHandler(this.app_.OnMouseLeftButtonUp);
         }
 
         public override void OnApplyTemplate()
@@ -24,6 +28,13 @@ namespace IC_Link_Status
             app_.GlobalWindowTop = Top;
             app_.GlobalWindowLeft = Left;
             this.userEnableHotspotControl_.start_checking();
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            this.MouseLeftButtonDown -= new MouseButtonEventHandler(this.app_.OnMouseLeftButtonDown);
+            this.MouseLeftButtonUp -= new MouseButtonEventHandler(this.app_.OnMouseLeftButtonUp);
+            base.OnClosed(e);
         }
     }
 }
