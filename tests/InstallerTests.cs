@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using IC_Link;
 using Xunit;
@@ -112,6 +113,45 @@ namespace ICLink.Tests
         }
 
         [Fact]
+        public void shell_output_is_read_to_its_end()
+        {
+            ADBWorker2 worker = new ADBWorker2();
+            worker.Timeout = 90 * 1000;
+            string text = null;
+            ManualResetEventSlim done = new ManualResetEventSlim();
+            worker.SuccessCallback += result => { text = (string)result; done.Set(); };
+
+            // Lines that arrive after the shell has exited, as from a process that the command
+            // started, are still read.
+            worker.RunWorkerAsync(new string[] { "sh -c \"(sleep 0.3; echo last line) &\"" });
+            wait(done);
+
+            Assert.EndsWith("last line", text.TrimEnd());
+        }
+
+        [Fact]
+        public void command_past_its_timeout_is_ended_with_its_shell()
+        {
+            string late = Path.Combine(standIns_.Folder, "late");
+            string command = string.Format("sh -c \"sleep 2; touch '{0}'\"", late);
+            ADBWorker searchWorker = new ADBWorker();
+            ADBWorker2 pushWorker = new ADBWorker2();
+            CountdownEvent done = new CountdownEvent(2);
+            foreach (ADBWorker worker in new ADBWorker[] { searchWorker, pushWorker })
+            {
+                worker.Timeout = 500;
+                worker.RunWorkerCompleted += (sender, e) => done.Signal();
+            }
+
+            searchWorker.RunWorkerAsync(command);
+            pushWorker.RunWorkerAsync(new string[] { command });
+            Assert.True(done.Wait(TimeSpan.FromSeconds(60)));
+
+            Thread.Sleep(3000);
+            Assert.False(File.Exists(late));
+        }
+
+        [Fact]
         public void join_waits_for_the_hotspot_gateway_and_leaves_the_profile()
         {
             standIns_.network_in_range("ICLink", "abcdefgh", "192.168.43.1");
@@ -126,6 +166,29 @@ namespace ICLink.Tests
 
             Assert.Equal(true, joined);
             Assert.True(File.Exists(Path.Combine(standIns_.Folder, "Wi-Fi-ICLink.xml")));
+        }
+
+        [Fact]
+        public void join_that_timed_out_leaves_no_success_for_the_next_try()
+        {
+            // In range, but its gateway is not the phone's hotspot address.
+            standIns_.network_in_range("ICLink", "abcdefgh", "10.0.0.1");
+            WifiWorker worker = new WifiWorker();
+            typeof(WifiWorker).GetField("span_", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(worker, TimeSpan.FromSeconds(3));
+            object joined = null;
+            ManualResetEventSlim done = new ManualResetEventSlim();
+            worker.SuccessCallback += result => { joined = result; done.Set(); };
+
+            foreach (int attempt in new[] { 1, 2 })
+            {
+                done.Reset();
+                worker.RunWorkerAsync(new object[] { "ICLink", "abcdefgh", standIns_.Folder, "WPAPSK", "AES" });
+                wait(done);
+                Assert.Equal(false, joined);
+                // The first attempt's checking thread sees the quit flag within a second.
+                Thread.Sleep(1500);
+            }
         }
 
         [Fact]

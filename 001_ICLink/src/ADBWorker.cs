@@ -96,9 +96,12 @@ namespace IC_Link
 				process_.StandardInput.WriteLine( "exit" );
 
 				// Once the shell has exited, its last lines are given a moment to arrive; an adb
-				// server started meanwhile may hold the streams open, so the wait is bounded.
+				// server started meanwhile may hold the streams open, so the wait is bounded. A
+				// shell still running at timeout_ is ended with what it started.
 				if( process_.WaitForExit( timeout_ ) )
 					streamsEnded.Wait( 1000 );
+				else
+					process_.Kill( true );
 			}
 			finally
 			{

@@ -154,8 +154,9 @@ namespace IC_Link
 
 				LogWriter<WifiWorker>.log_trace( string.Format( "Total Time on getting ip :{0} : {1}" , ipAddrGateWay , watch.Elapsed.ToString() ) , "thread_action" );
 
-				// The finalizer may already have closed and cleared the shared handle.
-				if( waitHandle_ != null )
+				// Set only when the gateway was found: a loop ended by the quit flag leaves no signal
+				// for the next attempt. The finalizer may already have closed and cleared the handle.
+				if( isForceQuit_ == false && waitHandle_ != null )
 					waitHandle_.Set();
 			}
 
@@ -268,7 +269,14 @@ namespace IC_Link
 				// Ends the shell after the queued commands, so WaitForExit can return before
 				// timeout_.
 				process_.StandardInput.WriteLine( "exit" );
-				process_.WaitForExit( timeout_ );
+				// Once the shell has exited, both streams are given up to 1000 ms each to reach
+				// their end; a shell still running at timeout_ is ended with what it started.
+				if( process_.WaitForExit( timeout_ ) ) {
+					outputWaitHandle.WaitOne( 1000 );
+					errorWaitHandle.WaitOne( 1000 );
+				}
+				else
+					process_.Kill( true );
 			}
 			catch( Exception e )
 			{

@@ -225,7 +225,7 @@ namespace IC_Link
                 // Saves the joined SSID to the same ssid.txt that success_action_getWifiInfo
                 // reads, replacing its contents. Write failures are ignored so the shortcuts and
                 // the status tool are still set up.
-                string ssid = this.textBlock_Status.Text;
+                string ssid = this.ssid_;
                 string ssidPath = System.IO.Path.Combine(app_.ADBPath, "ssid.txt");
 
                 StreamWriter sw = null;
@@ -379,10 +379,11 @@ namespace IC_Link
                 if (connectWorker_ != null && !connectWorker_.IsBusy)
                 {
                     // Argument order is SSID, password, ADB folder, authentication, cipher. The
-                    // worker is skipped if the window has closed (it is then null) or if a join is
-                    // already running.
+                    // SSID is the one pushed to the phone, not the status text that worker messages
+                    // may have replaced since. The worker is skipped if the window has closed (it
+                    // is then null) or if a join is already running.
                     connectWorker_.RunWorkerAsync(new object[] {
-                                    textBlock_Status.Text, password, app_.ADBPath, encrypt, encryptType
+                                    ssid_, password, app_.ADBPath, encrypt, encryptType
                                 });
                 }
             }
@@ -393,7 +394,7 @@ namespace IC_Link
             Action<string> action = (x) =>
             {
                 // textBlock_Status doubles as the SSID field. Every worker message lands here, and
-                // the Connect click and the join step read this same text back as the SSID.
+                // the Connect click reads this same text back as the SSID.
                 textBlock_Status.Text = messge;
             };
 
@@ -479,6 +480,7 @@ namespace IC_Link
             {
                 string ssid = this.textBlock_Status.Text;
                 string password = this.passWordBoxFirst_.Text;
+                this.ssid_ = ssid;
 
                 // install.txt and ssid2.txt are overwritten on each click. ssid2.txt holds the
                 // SSID on its first line and the password on its second.

@@ -102,7 +102,7 @@ namespace IC_Link
       this.checkProductWorker_.WorkerSupportsCancellation = true;
       this.checkProductWorker_.OutputCallBack += this.show_status;
       this.checkProductWorker_.SuccessCallback += this.sucess_action_checkproduct;
-      this.checkVersionWorker_.WaitTime = 500;
+      this.checkProductWorker_.WaitTime = 500;
       this.checkProductWorker_.Timeout = app_.Timeout * 1000;
       
       this.unInstallWorker_ = new ADBWorker();
@@ -176,6 +176,13 @@ namespace IC_Link
         this.unInstallWorker_ = null;
       }
 
+      if (this.checkProductWorker_ != null)
+      {
+        this.checkProductWorker_.CancelAsync();
+        this.checkProductWorker_.Dispose();
+        this.checkProductWorker_ = null;
+      }
+
       // Closing this window also closes the previous guide window.
       if (this.previousWindow_ != null)
       {
@@ -184,6 +191,8 @@ namespace IC_Link
       }
       MouseLeftButtonDown -= app_.OnMouseLeftButtonDown;
       MouseLeftButtonUp -= app_.OnMouseLeftButtonUp;
+      // A click on the detail link closes this window under the pointer, and no MouseLeave follows.
+      Mouse.OverrideCursor = null;
 
       base.OnClosed(e);
     }

@@ -147,6 +147,7 @@ namespace IC_Link
             {
                 return;
             }
+            isChangeSuccess_ = true;
             // The confirmed entry is copied into the previous window. That window is moved to the
             // shared app position before it is shown.
             var previousWindow = PreviousWindow as CompleteWindow2;

@@ -51,7 +51,7 @@ namespace IC_Link
 
         /// <summary>
         /// An index outside 1..3 leaves the picture unchanged but is still stored, so the next tick
-        /// continues from it. For example, 0 is followed by step 1.
+        /// continues from it. For example, 0 is followed by step 1, and 5 by step 1.
         /// </summary>
         public void SetImage(int index)
         {
@@ -89,7 +89,7 @@ namespace IC_Link
         void timer__Tick(object sender, EventArgs e)
         {
             // Steps cycle 1, 2, 3, 1, and so on.
-            if (index_ == 3)
+            if (index_ >= 3)
             {
                 index_ = 1;
             }
@@ -131,7 +131,7 @@ namespace IC_Link
         /// </summary>
         private void buttonShowImage__Click(object sender, RoutedEventArgs e)
         {
-            if (index_ == 3)
+            if (index_ >= 3)
             {
                 index_ = 1;
             }

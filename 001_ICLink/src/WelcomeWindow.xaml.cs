@@ -84,6 +84,7 @@ namespace IC_Link
 
         protected override void OnClosed(EventArgs e)
         {
+            timer_.Stop();
             MouseLeftButtonDown -= new MouseButtonEventHandler(app_.OnMouseLeftButtonDown);
             MouseLeftButtonUp -= new MouseButtonEventHandler(app_.OnMouseLeftButtonUp);
             base.OnClosed(e);

@@ -124,10 +124,17 @@ namespace IC_Link_Status
 					process_.BeginErrorReadLine();
 					// "exit" ends cmd.exe after the queued commands, so WaitForExit can return
 					// before timeout_; once it has, the last lines are given up to 1000 ms to arrive.
+					// A shell still running at timeout_ is ended with what it started, and its cut
+					// output goes to no caller as a result.
 					process_.StandardInput.WriteLine("exit");
 					if (process_.WaitForExit(timeout_))
 					{
 						outputWaitHandle.WaitOne(1000);
+					}
+					else
+					{
+						process_.Kill(true);
+						throw new TimeoutException(string.Format("adb did not finish within {0} ms", timeout_));
 					}
 				}
 				catch (Exception e)

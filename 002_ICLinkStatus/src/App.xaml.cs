@@ -374,6 +374,7 @@ namespace IC_Link_Status
                 {
                     ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive");
                     string disModel;
+                    bool isModelListed = false;
                     foreach (ManagementObject drive in searcher.Get())
                     {
                         disModel = drive["Model"] == null ? string.Empty : drive["Model"].ToString();
@@ -384,18 +385,13 @@ namespace IC_Link_Status
                             continue;
                         }
 
-                        // A device recorded from a drive model is cleared when a drive listed by
-                        // WMI reports that same model. One recorded with "NONE" is cleared only
-                        // when adb no longer reports a device in the "device" state. When no
-                        // drives are listed, nothing is cleared.
+                        // A device recorded from a drive model stays while a drive listed by WMI
+                        // still reports that model, and is cleared after the scan otherwise. One
+                        // recorded with "NONE" is cleared only when adb no longer reports a device
+                        // in the "device" state; when no drives are listed, it stays.
                         if (disModel == this.CurrentDeviceInfo.USBModel)
                         {
-                            LogWriter<App>.log_info(
-                                                    string.Format("Remove Android device {0} with USBModel : {1}", 
-                                                    this.CurrentDeviceInfo.ProductTag,  this.CurrentDeviceInfo.USBModel),
-                                                    "WaitForRemoveUSBEvent"
-                                                    );
-                            this.CurrentDeviceInfo = null;
+                            isModelListed = true;
                         }
                         else if (this.CurrentDeviceInfo.USBModel == App.usbModelWithoutEvent_)
                         {
@@ -409,6 +405,15 @@ namespace IC_Link_Status
                                 this.CurrentDeviceInfo = null;
                             }
                         }
+                    }
+                    if (!isModelListed && null != this.CurrentDeviceInfo && this.CurrentDeviceInfo.USBModel != App.usbModelWithoutEvent_)
+                    {
+                        LogWriter<App>.log_info(
+                                                string.Format("Remove Android device {0} with USBModel : {1}", 
+                                                this.CurrentDeviceInfo.ProductTag,  this.CurrentDeviceInfo.USBModel),
+                                                "WaitForRemoveUSBEvent"
+                                                );
+                        this.CurrentDeviceInfo = null;
                     }
                 }
                 catch (Exception exception)
@@ -495,11 +500,16 @@ namespace IC_Link_Status
                 cmd.BeginErrorReadLine();
 
                 // "exit" makes cmd end after adb has run. WaitForExit bounds the wait at 3000 ms;
-                // once cmd has exited, the last lines are given up to 1000 ms to arrive.
+                // once cmd has exited, the last lines are given up to 1000 ms to arrive. A cmd
+                // still running then is ended with what it started.
                 cmd.StandardInput.WriteLine("exit");
                 if (cmd.WaitForExit(3000))
                 {
                     outputWaitHandle.WaitOne(1000);
+                }
+                else
+                {
+                    cmd.Kill(true);
                 }
             }
             catch (Exception e)

@@ -189,8 +189,9 @@ namespace IC_Link_Status
             thread.IsBackground = true;
             thread.Start();
             // Returns true when the handle is set, either by IsConnected turning true or by
-            // OnClosed. It returns false only when the full timeout passes.
-            bool flag = this.waitHandle_.WaitOne(this.tryConnectedTimeout_);
+            // OnClosed, and at once when the window closed before this wait began (OnClosed has
+            // then nulled the handle). It returns false only when the full timeout passes.
+            bool flag = this.isCancel_ || this.waitHandle_.WaitOne(this.tryConnectedTimeout_);
             this.isTryConnecting_ = false;
             if (flag)
             {
@@ -369,14 +370,16 @@ namespace IC_Link_Status
             {
                 FileName = str
             };
-            // A failure to start is ignored. Close only releases this handle and does not stop a
-            // started installer. The app exits either way.
+            // A failure to start is shown, and Yes may try again. Close only releases this handle
+            // and does not stop a started installer.
             try
             {
                 process.Start();
             }
-            catch
+            catch (Exception ex)
             {
+                this.show_ErrorMessage("Error : " + ex.Message);
+                return;
             }
             finally
             {
@@ -535,10 +538,18 @@ namespace IC_Link_Status
                 process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
                 // adb gets about one second before "exit" is sent, and cmd.exe gets up to 3 s
-                // more. Output produced after that is not captured.
+                // more; once it has exited, the last lines are given up to 1000 ms to arrive. A
+                // cmd.exe still running then is ended with what it started.
                 Thread.Sleep(1000);
                 process.StandardInput.WriteLine("exit");
-                process.WaitForExit(3000);
+                if (process.WaitForExit(3000))
+                {
+                    outputWaitHandle.WaitOne(1000);
+                }
+                else
+                {
+                    process.Kill(true);
+                }
             }
             catch (Exception ex)
             {
