@@ -53,7 +53,7 @@ namespace IC_Link
             getWifiInfoWorker_.WorkerSupportsCancellation = true;
             getWifiInfoWorker_.OutputCallBack += show_status;
             getWifiInfoWorker_.SuccessCallback += this.success_action_getWifiInfo;
-            getWifiInfoWorker_.Timeout += app_.Timeout * 1000;
+            getWifiInfoWorker_.Timeout = app_.Timeout * 1000;
 
             connectWorker_ = new WifiWorker();
             connectWorker_.WorkerSupportsCancellation = true;
@@ -126,8 +126,6 @@ namespace IC_Link
 
         private void success_action_getWifiInfo(object result)
         {
-            string result_str = (string)result;
-
             string outFilePath = Path.Combine(app_.ADBPath, "ssid.txt");
 
             FileStream sourceFile = null;
@@ -301,8 +299,6 @@ namespace IC_Link
 
         private void success_action_modify_ssid_and_password(object result)
         {
-            string result_str = (string)result;
-
             System.Threading.Thread.Sleep(1500);
 
             string pkg = this.app_.Package;

@@ -384,7 +384,7 @@ namespace IC_Link
         string product = m.Groups[productTag_].Value;
         // The model is compared after trimming and upper-casing, so "Galaxy Nexus " matches. Only
         // these three models go on to the uninstall step.
-        switch ((product).Trim().ToUpper())
+        switch (product.Trim().ToUpper())
         {
           case "PADFONE":
           case "GALAXY NEXUS":
@@ -404,8 +404,7 @@ namespace IC_Link
       }
       if (isSuccess)
       {
-        string pakage = app_.Package;
-        string command1 = string.Format("{0} uninstall {1}", this.adbComandBegin, pakage);
+        string command1 = string.Format("{0} uninstall {1}", this.adbComandBegin, app_.Package);
         this.unInstallWorker_.RunWorkerAsync(command1);
       }
       else
@@ -440,7 +439,6 @@ namespace IC_Link
         double.TryParse(matchResult.Value, out androidVersion);
       }
       string displayMessage = string.Empty;
-      double minVersion = app_.MinimizeVersion;
 
       if (double.IsNaN(androidVersion) == true)
       {

@@ -150,7 +150,7 @@ namespace IC_Link
             isChangeSuccess_ = true;
             // The confirmed entry is copied into the previous window. That window is moved to the
             // shared app position before it is shown.
-            var previousWindow = PreviousWindow as CompleteWindow2;
+            var previousWindow = PreviousWindow;
             if (previousWindow != null)
             {
                 previousWindow.passWordBoxFirst_.Text = textBox_CheckNewPWD.Text;
@@ -184,7 +184,7 @@ namespace IC_Link
         /// </summary>
         private void go_to_previous_window()
         {
-            var previousWindow = PreviousWindow as CompleteWindow2;
+            var previousWindow = PreviousWindow;
             if (previousWindow != null)
             {
                 previousWindow.Top = app_.GlobalWindowTop;

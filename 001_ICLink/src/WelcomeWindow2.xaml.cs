@@ -66,7 +66,7 @@ namespace IC_Link
         {
             // The guide is the app's shared instance and is shown rather than created. The welcome
             // window is then closed.
-            SettingGuideWindow2 settingGuideWindow = ((App)Application.Current).SettingGuideWindow;
+            SettingGuideWindow2 settingGuideWindow = app_.SettingGuideWindow;
             settingGuideWindow.Show();
             Close();
 

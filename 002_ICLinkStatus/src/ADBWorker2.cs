@@ -100,8 +100,6 @@ namespace IC_Link_Status
 			ErrorDataReceivedEventHandler  = new DataReceivedEventHandler(OnErrorDataReceived.Invoke);
 			process_.OutputDataReceived += OutputDataReceivedEventHandler;
 			process_.ErrorDataReceived  += ErrorDataReceivedEventHandler;
-			App app = (App)App.Current;
-			string Path = string.Format("\"{0}\\adb\"", app.ADBPath);
 
 			try
 			{

@@ -488,9 +488,7 @@ namespace IC_Link_Status
             cmd.OutputDataReceived += OutputOn;
             cmd.ErrorDataReceived += ErrorOn;
 
-            App app = Application.Current as App;
-            var adbFile = string.Format("\"{0}\\adb\"", app.ADBPath);
-            var commd = string.Format("{0} devices", adbFile);
+            var commd = string.Format("{0} devices", this.adbCommdBegin);
             try
             {
                 cmd.Start();

@@ -198,7 +198,7 @@ namespace IC_Link_Status
             timer_ = new DispatcherTimer();
             timer_.Tick += new EventHandler(timer__Tick);
             timer_.IsEnabled = true;
-            timer_.Interval += new TimeSpan(0, 0, 0, 1, 0);
+            timer_.Interval = new TimeSpan(0, 0, 0, 1, 0);
             // Unloaded comes when the window that holds this control closes: the app stops
             // calling into it and the picture stops cycling.
             this.Unloaded += (sender, e) =>

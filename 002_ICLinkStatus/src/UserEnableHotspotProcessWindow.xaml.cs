@@ -462,9 +462,6 @@ namespace IC_Link_Status
 
         private void enable_hotspot_action()
         {
-            string ssid = this.SSID;
-            string path = string.Format("Wi-Fi-{0}.xml", ssid);
-            string xmlFilePath = System.IO.Path.Combine(this.app_.ADBPath, path);
             // Runs on its own thread, so these calls do not delay the start of the 15 s wait.
             this.app_.force_to_do_connect_event();
             this.app_.force_to_do_connect_event(3000);
@@ -522,9 +519,7 @@ namespace IC_Link_Status
             DataReceivedEventHandler ErrorHandler = new DataReceivedEventHandler(errorHandler);
             process.OutputDataReceived += OutputHandler;
             process.ErrorDataReceived += ErrorHandler;
-            App app = (App)Application.Current;
-            string adbCommandBegin = string.Format("\"{0}\\adb\"", app.ADBPath);
-            string text3 = System.IO.Path.Combine(app.ADBPath, "temp.txt");
+            string text3 = System.IO.Path.Combine(app_.ADBPath, "temp.txt");
             // Copies the phone's /sdcard/install.txt into ADBPath\temp.txt, which is read after
             // cmd.exe exits.
             string arg = string.Format("{0} pull \"{1}\" \"{2}\"", adbComandBegin, "/sdcard/install.txt", text3);
@@ -534,7 +529,7 @@ namespace IC_Link_Status
                 process.StandardInput.AutoFlush = true;
                 process.StandardInput.WriteLine(arg);
                 // The process list is read from stdout and searched for the app's package name.
-                process.StandardInput.WriteLine(string.Format("{0} shell ps", adbCommandBegin));
+                process.StandardInput.WriteLine(string.Format("{0} shell ps", adbComandBegin));
                 process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
                 // adb gets about one second before "exit" is sent, and cmd.exe gets up to 3 s
@@ -597,7 +592,7 @@ namespace IC_Link_Status
                     // as a regex, so its dots match any character.
                     if (array[0].Trim().ToLower() == "no")
                     {
-                        if (Regex.IsMatch(output.ToString(), app.Package))
+                        if (Regex.IsMatch(output.ToString(), app_.Package))
                         {
                             result = true;
                         }

@@ -49,7 +49,6 @@ namespace IC_Link.Control
 		private void timer__Tick( object sender , EventArgs e )
 		{
 			lock( this ) {
-				get_image( index );
 				// Sets the Source directly, which replaces the ImageBuffer resource binding from
 				// the constructor.
 				imageShow_.Source = (BitmapSource)( get_image( index ) );
