@@ -34,7 +34,7 @@ namespace IC_Link
         private ADBWorker2 modifyWifiInfoWorker_;
         private ADBWorker launchAppWorker_;
 
-        private string adbComandBegin = string.Empty;
+        private string adbCommandBegin = string.Empty;
         private string ssid_ = string.Empty;
         private string password_ = string.Empty;
 
@@ -47,7 +47,7 @@ namespace IC_Link
 
             // Quoting keeps paths with spaces intact. For example, ADBPath C:\Program Files\x
             // gives "C:\Program Files\x\adb" with the quotes included.
-            adbComandBegin = string.Format("\"{0}\\adb\"", app_.ADBPath);
+            adbCommandBegin = string.Format("\"{0}\\adb\"", app_.ADBPath);
 
             getWifiInfoWorker_ = new ADBWorker();
             getWifiInfoWorker_.WorkerSupportsCancellation = true;
@@ -103,7 +103,7 @@ namespace IC_Link
             timer_.Start();
 
             getWifiInfoWorker_.RunWorkerAsync(string.Format("{0} pull {1} \"{2}\"",
-                adbComandBegin, Properties.Resources.STRING_SSID_FILE_PATH, Path.Combine(app_.ADBPath, "ssid.txt")));
+                adbCommandBegin, Properties.Resources.STRING_SSID_FILE_PATH, Path.Combine(app_.ADBPath, "ssid.txt")));
         }
 
         private void timer__Tick(object sender, EventArgs e)
@@ -304,12 +304,12 @@ namespace IC_Link
             string pkg = this.app_.Package;
             string act = this.app_.Activity;
 
-            string comand = string.Format("{0} shell am start -n {1}/{2}",
-                adbComandBegin,
+            string command = string.Format("{0} shell am start -n {1}/{2}",
+                adbCommandBegin,
                 pkg,
                 act);
 
-            launchAppWorker_.RunWorkerAsync(comand);
+            launchAppWorker_.RunWorkerAsync(command);
         }
 
         private void success_action_launchApp(object result)
@@ -385,16 +385,16 @@ namespace IC_Link
             }
         }
 
-        private void show_status(string messge)
+        private void show_status(string message)
         {
             Action<string> action = (x) =>
             {
                 // textBlock_Status doubles as the SSID field. Every worker message lands here, and
                 // the Connect click reads this same text back as the SSID.
-                textBlock_Status.Text = messge;
+                textBlock_Status.Text = message;
             };
 
-            this.Dispatcher.Invoke(action, messge);
+            this.Dispatcher.Invoke(action, message);
         }
 
         protected override void OnClosed(EventArgs e)
@@ -499,14 +499,14 @@ namespace IC_Link
 
                 // Settings and the companion app are force-stopped before the files are pushed;
                 // the app is started again only after this worker reports success.
-                string command_fd_1 = string.Format("{0} shell am force-stop {1}", adbComandBegin, "com.android.settings");
-                string command_fd_2 = string.Format("{0} shell am force-stop {1}", adbComandBegin, app_.Package);
+                string command_fd_1 = string.Format("{0} shell am force-stop {1}", adbCommandBegin, "com.android.settings");
+                string command_fd_2 = string.Format("{0} shell am force-stop {1}", adbCommandBegin, app_.Package);
 
                 string command_push_install = string.Format("{0} push \"{1}\" \"{2}\"",
-                                                adbComandBegin, installPath, "/sdcard/install.txt");
+                                                adbCommandBegin, installPath, "/sdcard/install.txt");
 
                 string command_push_ssid2 = string.Format("{0} push \"{1}\" \"{2}\"",
-                                                adbComandBegin, ssidPath, "/sdcard/ssid2.txt");
+                                                adbCommandBegin, ssidPath, "/sdcard/ssid2.txt");
 
                 // One ADB command per array element. Both local files must already be written at
                 // this point, since the push commands read them.
@@ -623,11 +623,11 @@ namespace IC_Link
 
             // Writes a .lnk through Windows Script Host into the user's Pinned\Taskbar folder,
             // replacing any file of the same name.
-            IWshShortcut scuta = (IWshShortcut)shell.CreateShortcut(fileFullPath);
-            scuta.WorkingDirectory = workingDir;
-            scuta.TargetPath = targetExePath;
-            scuta.IconLocation = targetExePath;
-            scuta.Save();
+            IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(fileFullPath);
+            shortcut.WorkingDirectory = workingDir;
+            shortcut.TargetPath = targetExePath;
+            shortcut.IconLocation = targetExePath;
+            shortcut.Save();
 
             retb = true;
             return retb;

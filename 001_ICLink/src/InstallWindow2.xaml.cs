@@ -44,7 +44,7 @@ namespace IC_Link
     private SettingGuideWindow2 previousWindow_ = null;
 
     private InstallState installState_ = InstallState.PENDING;
-    private string adbComandBegin = string.Empty;
+    private string adbCommandBegin = string.Empty;
 
     public SettingGuideWindow2 PreviousWindow { set { previousWindow_ = value; } get { return previousWindow_; } }
 
@@ -67,7 +67,7 @@ namespace IC_Link
       InitializeComponent();
       // The path is quoted so a folder with spaces still works. For example, ADBPath "C:\A B"
       // gives "\"C:\A B\adb\"".
-      adbComandBegin = string.Format("\"{0}\\adb\"", this.app_.ADBPath);
+      adbCommandBegin = string.Format("\"{0}\\adb\"", this.app_.ADBPath);
 
       searchDeviceWorker_ = new ADBWorker();
       this.searchDeviceWorker_.WorkerSupportsCancellation = true;
@@ -101,7 +101,7 @@ namespace IC_Link
       this.checkProductWorker_ = new ADBWorker();
       this.checkProductWorker_.WorkerSupportsCancellation = true;
       this.checkProductWorker_.OutputCallBack += this.show_status;
-      this.checkProductWorker_.SuccessCallback += this.sucess_action_checkproduct;
+      this.checkProductWorker_.SuccessCallback += this.success_action_checkproduct;
       this.checkProductWorker_.WaitTime = 500;
       this.checkProductWorker_.Timeout = app_.Timeout * 1000;
       
@@ -292,7 +292,7 @@ namespace IC_Link
         this.installState_ = InstallState.FIND_DEVICE;
 
         // Install processに移動
-        string command = string.Format("{0} shell getprop", this.adbComandBegin);
+        string command = string.Format("{0} shell getprop", this.adbCommandBegin);
         checkProductWorker_.RunWorkerAsync(command);
         return;
       }
@@ -323,7 +323,7 @@ namespace IC_Link
 
       bool isSuccess = false;
       string pattern = @"(Success|Failure)";
-      string cmdFail = string.Format("{0} uninstall {1}", adbComandBegin, app_.Package);
+      string cmdFail = string.Format("{0} uninstall {1}", adbCommandBegin, app_.Package);
       int indexFail = commandResult.IndexOf(cmdFail);
       // The reply is the text between the echoed uninstall command and the next occurrence of the
       // adb path. If no later occurrence is found, the result counts as not successful.
@@ -372,10 +372,10 @@ namespace IC_Link
     /// Productチェック
     /// </summary>
     /// <param name="result"></param>
-    private void sucess_action_checkproduct(object result)
+    private void success_action_checkproduct(object result)
     {
       string resultCommand = (string)result;
-      Logger.log_info(resultCommand, this.Name, "sucess_action_checkproduct");
+      Logger.log_info(resultCommand, this.Name, "success_action_checkproduct");
       bool isSuccess = false;
 
       if (Regex.IsMatch(resultCommand, productPattern_))
@@ -390,7 +390,7 @@ namespace IC_Link
           case "GALAXY NEXUS":
           case "ME171":
             isSuccess = true;
-            Logger.log_trace(product, this.Name, "sucess_action_checkproduct");
+            Logger.log_trace(product, this.Name, "success_action_checkproduct");
             break;
           default:
             isSuccess = false;
@@ -404,7 +404,7 @@ namespace IC_Link
       }
       if (isSuccess)
       {
-        string command1 = string.Format("{0} uninstall {1}", this.adbComandBegin, app_.Package);
+        string command1 = string.Format("{0} uninstall {1}", this.adbCommandBegin, app_.Package);
         this.unInstallWorker_.RunWorkerAsync(command1);
       }
       else
@@ -496,7 +496,7 @@ namespace IC_Link
           // and success_action_check_version then builds the message.
           case "INSTALL_FAILED_OLDER_SDK":
             {
-              string command1 = string.Format("{0} shell getprop ro.build.version.release", this.adbComandBegin);
+              string command1 = string.Format("{0} shell getprop ro.build.version.release", this.adbCommandBegin);
               this.checkVersionWorker_.RunWorkerAsync(command1);
 
               return;
@@ -568,7 +568,7 @@ namespace IC_Link
       this.buttonYes.Visibility = System.Windows.Visibility.Hidden;
       this.buttonExit.Visibility = System.Windows.Visibility.Hidden;
       this.buttonOk.Visibility = System.Windows.Visibility.Hidden;
-      string command = string.Format("{0} devices", this.adbComandBegin);
+      string command = string.Format("{0} devices", this.adbCommandBegin);
       this.searchDeviceWorker_.RunWorkerAsync(command);
       //Run Process
       this.WaitAnimation_.start();
@@ -595,7 +595,7 @@ namespace IC_Link
       string APK_PATH = System.IO.Path.Combine(currentDir, "Instant Connect.apk");
       // The -r flag replaces an installed copy. The APK path is quoted because the file name has a
       // space, and it is taken from the current directory, not the executable's folder.
-      string command1 = string.Format("{0} install -r \"{1}\"", this.adbComandBegin, APK_PATH);
+      string command1 = string.Format("{0} install -r \"{1}\"", this.adbCommandBegin, APK_PATH);
       this.installWorker_.RunWorkerAsync(command1);
     }
 

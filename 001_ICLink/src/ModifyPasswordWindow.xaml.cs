@@ -105,14 +105,14 @@ namespace IC_Link
 
         public CompleteWindow2 PreviousWindow
         {
-            get { return previpuusWindow_; }
+            get { return previousWindow_; }
             set
             {
-                previpuusWindow_ = value;
+                previousWindow_ = value;
             }
         }
 
-        private CompleteWindow2 previpuusWindow_;
+        private CompleteWindow2 previousWindow_;
         private void buttonOk_Click(object sender, RoutedEventArgs e)
         {
             bool isMaxLengthError = false;

@@ -136,14 +136,14 @@ namespace IC_Link
 				string ipAddrGateWay = string.Empty;
 				//NODE : 이곳에서부터는 wifi에 필요한 처리에 대한 부분이 이루어진다.
 
-				string phsicalAddress = WifiHelper.get_mac_address_for_specific_connected_ssid( ssid_ );
+				string physicalAddress = WifiHelper.get_mac_address_for_specific_connected_ssid( ssid_ );
 
 				// Polls once a second until the gateway address for the adapter with this physical
 				// address starts with 192.168.43, or until told to quit.
 				while( isForceQuit_ == false ) {
 					tempWaitHandle.WaitOne( 1000 );
 
-					WifiHelper.get_gate_way_ip( phsicalAddress , ref ipAddrGateWay );
+					WifiHelper.get_gate_way_ip( physicalAddress , ref ipAddrGateWay );
 
 					if( ipAddrGateWay.StartsWith( "192.168.43" ) ) {
 						break;

@@ -13,8 +13,8 @@ namespace IC_Link
         }
         public string Authentication
         {
-            get { return authenticatoin_; }
-            set { authenticatoin_ = value; }
+            get { return authentication_; }
+            set { authentication_ = value; }
         }
         public string Encryption
         {
@@ -23,7 +23,7 @@ namespace IC_Link
         }
         private string ssid_ = string.Empty;
 
-        private string authenticatoin_ = string.Empty;
+        private string authentication_ = string.Empty;
 
         private string encryption_ = string.Empty;
     }

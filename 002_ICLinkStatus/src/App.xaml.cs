@@ -86,7 +86,7 @@ namespace IC_Link_Status
 
         private ManagementEventWatcher insertWatcher_ = null;
         private ManagementEventWatcher deleteWatcher_ = null;
-        private string adbCommdBegin = null;
+        private string adbCommandBegin = null;
 
         private Action<bool> connectedStatusChangedCallback_ = null;
 
@@ -124,7 +124,7 @@ namespace IC_Link_Status
             // The path is quoted so that a directory with spaces survives cmd parsing. For
             // example, "C:\My Tools" becomes "\"C:\My Tools\adb\"". It must be set before the
             // probe thread started at 168 and before the first insert event.
-            this.adbCommdBegin = string.Format("\"{0}\\adb\"", this.ADBPath);
+            this.adbCommandBegin = string.Format("\"{0}\\adb\"", this.ADBPath);
 
             //ADB device 
             ManagementScope scope = new ManagementScope("root\\CIMV2");
@@ -488,12 +488,12 @@ namespace IC_Link_Status
             cmd.OutputDataReceived += OutputOn;
             cmd.ErrorDataReceived += ErrorOn;
 
-            var commd = string.Format("{0} devices", this.adbCommdBegin);
+            var command = string.Format("{0} devices", this.adbCommandBegin);
             try
             {
                 cmd.Start();
                 cmd.StandardInput.AutoFlush = true;
-                cmd.StandardInput.WriteLine(commd);
+                cmd.StandardInput.WriteLine(command);
                 cmd.BeginOutputReadLine();
                 cmd.BeginErrorReadLine();
 
@@ -594,7 +594,7 @@ namespace IC_Link_Status
 
         private static string usbModel_ = "USBMODEL";
         /// <summary>
-        /// This pattern reads back the marker built as the third entry of commds. For example,
+        /// This pattern reads back the marker built as the third entry of commands. For example,
         /// "====USBModel=NONE====" gives "NONE". A model that contains '=' does not match.
         /// </summary>
         private static string usbModelPattern = @"====USBModel=(?<" + usbModel_ + ">[^=]+)====";
@@ -602,9 +602,9 @@ namespace IC_Link_Status
         private void detect_usb_is_android_device(object data)
         {
             string deviceDescription = (string)data;
-            string[] commds = new string[] {
-                string.Format("{0} devices", this.adbCommdBegin),
-                string.Format("{0} shell getprop", this.adbCommdBegin),
+            string[] commands = new string[] {
+                string.Format("{0} devices", this.adbCommandBegin),
+                string.Format("{0} shell getprop", this.adbCommandBegin),
                 string.Format("====USBModel={0}====", deviceDescription.Trim())
             };
             ADBWorker2 work = new ADBWorker2();
@@ -612,7 +612,7 @@ namespace IC_Link_Status
             work.Timeout = 10000;
             work.WaitTime = 0;
             work.SuccessCallback += this.successCallback;
-            work.RunWorkerAsync(commds);
+            work.RunWorkerAsync(commands);
         }
 
         private void successCallback(object result)

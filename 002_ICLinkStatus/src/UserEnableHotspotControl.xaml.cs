@@ -282,9 +282,9 @@ namespace IC_Link_Status
             // Uses the app's current SSID, not this control's copy.
             process_window.SSID = app_.SSID;
             process_window.FailedCount = FailedCount;
-            process_window.PreviouWindow = this.ParentWindow;
+            process_window.PreviousWindow = this.ParentWindow;
             process_window.PreviousControl = this;
-            // The parent is hidden rather than closed, and stays referenced through PreviouWindow
+            // The parent is hidden rather than closed, and stays referenced through PreviousWindow
             // and PreviousControl.
             this.ParentWindow.Hide();
         }

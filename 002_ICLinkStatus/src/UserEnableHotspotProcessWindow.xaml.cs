@@ -35,24 +35,24 @@ namespace IC_Link_Status
 
         private int failedCount_ = 0;
         private bool detect_no_android_device = false;
-        private UserEnableHotspotControl previousContorl_;
+        private UserEnableHotspotControl previousControl_;
         private bool isCancel_ = false;
         private bool isTryConnecting_ = false;
         public UserEnableHotspotControl PreviousControl
         {
             get
             {
-                return this.previousContorl_;
+                return this.previousControl_;
             }
             set
             {
-                this.previousContorl_ = value;
+                this.previousControl_ = value;
             }
         }
         private string ssid_ = System.String.Empty;
         private string previousStatus_ = System.String.Empty;
         private Window previousWindow_ = null;
-        public Window PreviouWindow
+        public Window PreviousWindow
         {
             get
             {
@@ -64,14 +64,14 @@ namespace IC_Link_Status
             }
         }
 
-        private string adbComandBegin = null;
+        private string adbCommandBegin = null;
         private bool isConnected_ = false;
 
         public UserEnableHotspotProcessWindow()
         {
             this.InitializeComponent();
             // The quotes let cmd.exe run adb even when ADBPath contains spaces.
-            this.adbComandBegin = String.Format("\"{0}\\adb\"", this.app_.ADBPath);
+            this.adbCommandBegin = String.Format("\"{0}\\adb\"", this.app_.ADBPath);
             this.Top = app_.GlobalWindowTop;
             this.Left = app_.GlobalWindowLeft;
             // Removed again in OnClosed, so the app stops calling into a closed window.
@@ -209,7 +209,7 @@ namespace IC_Link_Status
                         this.quit_to_status_window(true);
                         // PreviousControl must be assigned by the caller before this point,
                         // because it is dereferenced here and at the failure path.
-                        this.previousContorl_.FailedCount = 0;
+                        this.previousControl_.FailedCount = 0;
                     }
                 };
                 this.Dispatcher.Invoke(action);
@@ -245,7 +245,7 @@ namespace IC_Link_Status
                 // failure. The running count is handed back to the previous control.
                 this.FailedCount++;
                 this.quit_to_status_window();
-                this.previousContorl_.FailedCount = this.FailedCount;
+                this.previousControl_.FailedCount = this.FailedCount;
             };
             this.Dispatcher.Invoke(action2);
         }
@@ -278,16 +278,16 @@ namespace IC_Link_Status
             this.buttonOK.Visibility = System.Windows.Visibility.Visible;
         }
 
-        private void show_status(string messge)
+        private void show_status(string message)
         {
             Action<string> _delegate = delegate (string x)
             {
                 // Keeps the text being replaced so recovery_previous_status can restore it after
                 // the user backs out of cancelling.
                 this.previousStatus_ = textBlock_Status.Text;
-                textBlock_Status.Text = messge;
+                textBlock_Status.Text = message;
             };
-            this.Dispatcher.Invoke(_delegate, messge);
+            this.Dispatcher.Invoke(_delegate, message);
         }
         private void show_ErrorMessage(string message)
         {
@@ -522,14 +522,14 @@ namespace IC_Link_Status
             string text3 = System.IO.Path.Combine(app_.ADBPath, "temp.txt");
             // Copies the phone's /sdcard/install.txt into ADBPath\temp.txt, which is read after
             // cmd.exe exits.
-            string arg = string.Format("{0} pull \"{1}\" \"{2}\"", adbComandBegin, "/sdcard/install.txt", text3);
+            string arg = string.Format("{0} pull \"{1}\" \"{2}\"", adbCommandBegin, "/sdcard/install.txt", text3);
             try
             {
                 process.Start();
                 process.StandardInput.AutoFlush = true;
                 process.StandardInput.WriteLine(arg);
                 // The process list is read from stdout and searched for the app's package name.
-                process.StandardInput.WriteLine(string.Format("{0} shell ps", adbComandBegin));
+                process.StandardInput.WriteLine(string.Format("{0} shell ps", adbCommandBegin));
                 process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
                 // adb gets about one second before "exit" is sent, and cmd.exe gets up to 3 s

@@ -20,11 +20,11 @@ namespace IC_Link_Status
         {
             set
             {
-                this.authenticatoin_ = value;
+                this.authentication_ = value;
             }
             get
             {
-                return this.authenticatoin_;
+                return this.authentication_;
             }
         }
         public string Encryption
@@ -42,7 +42,7 @@ namespace IC_Link_Status
         /// Fields start empty rather than null, but the setters store null if given it.
         /// </summary>
         private string ssid_ = string.Empty;
-        private string authenticatoin_ = string.Empty;
+        private string authentication_ = string.Empty;
         private string encryption_ = string.Empty;
     }
 }
