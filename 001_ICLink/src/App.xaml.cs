@@ -28,9 +28,9 @@ namespace IC_Link
         public string Activity {
             get { return activity_; }
         }
-        public double MinimizeVersion {
-            get { return minimizeVersion_; }
-            set { minimizeVersion_ = value; }
+        public double MinimumVersion {
+            get { return minimumVersion_; }
+            set { minimumVersion_ = value; }
         }
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace IC_Link
         private int timeout_ = 90;
         private string package_ = "com.unknown.iclink";
         private string activity_ = "com.unknown.iclink.IC_LINK";
-        private double minimizeVersion_ = 2.2;
+        private double minimumVersion_ = 2.2;
         private double _dpiX = 96.0;
         private double _defaultDpiX = 96.0;
         private double _dpiY = 96.0;

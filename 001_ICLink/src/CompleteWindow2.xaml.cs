@@ -314,7 +314,7 @@ namespace IC_Link
 
         private void success_action_launchApp(object result)
         {
-            bool try_connect_2 = false;
+            bool try_connect = false;
 
             string fromADBStr = (string)result;
 
@@ -326,7 +326,7 @@ namespace IC_Link
             // used as a regex pattern, so its dots match any character.
             if (!Regex.IsMatch(fromADBStr, targetStr, RegexOptions.IgnoreCase))
             {
-                try_connect_2 = true;
+                try_connect = true;
             }
             else
             {
@@ -337,7 +337,7 @@ namespace IC_Link
                 button_1_8_4_7.IsEnabled = true;
             }
 
-            if (try_connect_2)
+            if (try_connect)
             {
                 // Local copies are removed once pushed, since ssid2.txt holds the password in
                 // plain text. Delete failures are ignored.

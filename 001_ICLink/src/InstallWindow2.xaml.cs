@@ -330,10 +330,10 @@ namespace IC_Link
       int iIndexEnd = commandResult.IndexOf(app_.ADBPath, indexFail + cmdFail.Length);
       if (iIndexEnd != -1)
       {
-        string Str1 = commandResult.Substring(indexFail, iIndexEnd - indexFail);
-        if (Regex.IsMatch(Str1, pattern))
+        string reply = commandResult.Substring(indexFail, iIndexEnd - indexFail);
+        if (Regex.IsMatch(reply, pattern))
         {
-          Match m = Regex.Match(Str1, pattern);
+          Match m = Regex.Match(reply, pattern);
           // Both "Success" and "Failure" count as a completed uninstall, so a phone without an
           // older copy still goes on to the install step.
           switch (m.Value.ToLower())
@@ -429,11 +429,11 @@ namespace IC_Link
       // If the marker is missing, IndexOf gives -1 and the +1 makes it 0, so the whole output is
       // searched.
       int indexOfVersion = commandResult.IndexOf(check) + 1;
-      string result2 = commandResult.Substring(indexOfVersion);
+      string versionText = commandResult.Substring(indexOfVersion);
       double androidVersion = double.NaN;
-      if (Regex.IsMatch(result2, versionPattern_))
+      if (Regex.IsMatch(versionText, versionPattern_))
       {
-        Match matchResult = Regex.Match(result2, versionPattern_);
+        Match matchResult = Regex.Match(versionText, versionPattern_);
         // When parsing fails, TryParse sets androidVersion to 0 rather than leaving NaN. NaN
         // therefore means only that no match was found.
         double.TryParse(matchResult.Value, out androidVersion);

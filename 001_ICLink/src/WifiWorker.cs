@@ -55,16 +55,17 @@ namespace IC_Link
 		protected override void OnDoWork( DoWorkEventArgs args )
 		{
 			// The argument must be an object array of exactly five entries, in the order ssid,
-			// security key, dhcp, ip, mask; anything else returns with no Result set.
+			// security key, folder, authentication, encryption; anything else returns with no
+			// Result set.
 			object[] argArray = (object[])( args.Argument );
 			if( argArray == null || argArray.Length != 5 )
 				return;
 
 			string ssid = (string)( argArray[0] );
 			string strSecurityKey = (string)( argArray[1] );
-			string strDhcp = (string)( argArray[2] );
-			string strIP = (string)( argArray[3] );
-			string strMask = (string)( argArray[4] );
+			string strFolder = (string)( argArray[2] );
+			string strAuthentication = (string)( argArray[3] );
+			string strEncryption = (string)( argArray[4] );
 
 			bool bRet = false;
 
@@ -74,7 +75,7 @@ namespace IC_Link
 			{
 				// Retries the connect call once a second until it succeeds or span_ has passed
 				// since start, in which case Result is false.
-				while( !WifiHelper.connect_by_no_encryption( ssid , strSecurityKey , strDhcp , strIP , strMask ) ) {
+				while( !WifiHelper.connect_by_no_encryption( ssid , strSecurityKey , strFolder , strAuthentication , strEncryption ) ) {
 					Thread.Sleep( 1000 );
 
 					if( DateTime.Now > start.Add( span_ ) ) {

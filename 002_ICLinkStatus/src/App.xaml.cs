@@ -442,9 +442,9 @@ namespace IC_Link_Status
             var error = new StringBuilder();
             var outputWaitHandle = new AutoResetEvent(false);
             var errorWaitHandle = new AutoResetEvent(false);
-            Action<Object, DataReceivedEventArgs> OutputOnAct = (object x2, DataReceivedEventArgs e2) =>
+            Action<Object, DataReceivedEventArgs> OutputOnAct = (object x, DataReceivedEventArgs e) =>
             {
-                if (e2.Data == null)
+                if (e.Data == null)
                 {
                     try
                     {
@@ -459,12 +459,12 @@ namespace IC_Link_Status
                 }
                 else
                 {
-                    output.AppendLine(e2.Data);
+                    output.AppendLine(e.Data);
                 }
             };
-            Action<Object, DataReceivedEventArgs> ErrorOnAct = (object sender, DataReceivedEventArgs e1) =>
+            Action<Object, DataReceivedEventArgs> ErrorOnAct = (object sender, DataReceivedEventArgs e) =>
             {
-                if (e1.Data == null)
+                if (e.Data == null)
                 {
                     try
                     {
@@ -479,7 +479,7 @@ namespace IC_Link_Status
                 }
                 else
                 {
-                    error.AppendLine(e1.Data);
+                    error.AppendLine(e.Data);
                 }
             };
             DataReceivedEventHandler OutputOn = new DataReceivedEventHandler(OutputOnAct);
@@ -543,12 +543,12 @@ namespace IC_Link_Status
             }
 
             indexBegin += patternBegin.Length;
-            var indexBegin1 = result.IndexOf(this.ADBPath, indexBegin);
+            var indexEnd = result.IndexOf(this.ADBPath, indexBegin);
             // The device list is the text between the "List of devices attached" header and the
             // next occurrence of ADBPath. That occurrence is the cmd prompt, which begins with the
             // working directory. For example, "List of devices
             // attached\r\n0123ABC\tdevice\r\n\r\nC:\app>exit" gives "0123ABC\tdevice".
-            var deviceAndStatus = result.Substring(indexBegin, (indexBegin1 - indexBegin)).Trim();
+            var deviceAndStatus = result.Substring(indexBegin, (indexEnd - indexBegin)).Trim();
             if (string.IsNullOrEmpty(deviceAndStatus))
             {
                 return false;
@@ -631,8 +631,8 @@ namespace IC_Link_Status
             }
 
             indexBegin += patternBegin.Length;
-            var indexBegin1 = report.IndexOf(this.ADBPath, indexBegin);
-            var deviceAndStatus = report.Substring(indexBegin, (indexBegin1 - indexBegin)).Trim();
+            var indexEnd = report.IndexOf(this.ADBPath, indexBegin);
+            var deviceAndStatus = report.Substring(indexBegin, (indexEnd - indexBegin)).Trim();
             if (string.IsNullOrEmpty(deviceAndStatus))
             {
                 return;
@@ -656,10 +656,10 @@ namespace IC_Link_Status
                     //get base information
                     string productName = string.Empty,
                         usbModelName = string.Empty,
-                        tmpString = report.Substring(indexBegin1);
+                        tmpString = report.Substring(indexEnd);
                     // Both the product and the marker are searched only after the device list.
                     // Both must parse before CurrentDeviceInfo is replaced.
-                    if (get_product_string(report.Substring(indexBegin1), ref productName) &&
+                    if (get_product_string(report.Substring(indexEnd), ref productName) &&
                         get_usbModel_string(tmpString, ref usbModelName))
                     {
                         // This replaces any device recorded earlier. The setter takes the same

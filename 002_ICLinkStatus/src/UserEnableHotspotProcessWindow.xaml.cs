@@ -191,9 +191,9 @@ namespace IC_Link_Status
             // Returns true when the handle is set, either by IsConnected turning true or by
             // OnClosed, and at once when the window closed before this wait began (OnClosed has
             // then nulled the handle). It returns false only when the full timeout passes.
-            bool flag = this.isCancel_ || this.waitHandle_.WaitOne(this.tryConnectedTimeout_);
+            bool isWoken = this.isCancel_ || this.waitHandle_.WaitOne(this.tryConnectedTimeout_);
             this.isTryConnecting_ = false;
-            if (flag)
+            if (isWoken)
             {
                 Action action = delegate
                 {
@@ -215,7 +215,7 @@ namespace IC_Link_Status
                 this.Dispatcher.Invoke(action);
                 return;
             }
-            Action action2 = delegate
+            Action timeoutAction = delegate
             {
                 // The checks run from cheapest to costliest. They are the app's cached flag, then
                 // a live device check, then the adb query, which blocks for at least a second.
@@ -247,7 +247,7 @@ namespace IC_Link_Status
                 this.quit_to_status_window();
                 this.previousControl_.FailedCount = this.FailedCount;
             };
-            this.Dispatcher.Invoke(action2);
+            this.Dispatcher.Invoke(timeoutAction);
         }
 
         private void show_cancel_status()
@@ -353,8 +353,8 @@ namespace IC_Link_Status
 
         private void launch_status_installer()
         {
-            string str = System.IO.Path.Combine(app_.ADBPath, Properties.Resources.STRING_IC_LINK_PATH);
-            if (!File.Exists(str))
+            string installerPath = System.IO.Path.Combine(app_.ADBPath, Properties.Resources.STRING_IC_LINK_PATH);
+            if (!File.Exists(installerPath))
             {
                 // With this path taken, OK is shown. Because detect_no_android_device is false, OK
                 // then shuts the app down.
@@ -368,7 +368,7 @@ namespace IC_Link_Status
             Process process = new Process();
             process.StartInfo = new ProcessStartInfo
             {
-                FileName = str
+                FileName = installerPath
             };
             // A failure to start is shown, and Yes may try again. Close only releases this handle
             // and does not stop a started installer.
@@ -519,10 +519,10 @@ namespace IC_Link_Status
             DataReceivedEventHandler ErrorHandler = new DataReceivedEventHandler(errorHandler);
             process.OutputDataReceived += OutputHandler;
             process.ErrorDataReceived += ErrorHandler;
-            string text3 = System.IO.Path.Combine(app_.ADBPath, "temp.txt");
+            string tempPath = System.IO.Path.Combine(app_.ADBPath, "temp.txt");
             // Copies the phone's /sdcard/install.txt into ADBPath\temp.txt, which is read after
             // cmd.exe exits.
-            string arg = string.Format("{0} pull \"{1}\" \"{2}\"", adbCommandBegin, "/sdcard/install.txt", text3);
+            string arg = string.Format("{0} pull \"{1}\" \"{2}\"", adbCommandBegin, "/sdcard/install.txt", tempPath);
             try
             {
                 process.Start();
@@ -564,24 +564,24 @@ namespace IC_Link_Status
                     process = null;
                 }
             }
-            if (!File.Exists(text3))
+            if (!File.Exists(tempPath))
             {
                 result = false;
             }
             else
             {
-                string[] array = null;
+                string[] lines = null;
                 try
                 {
                     // The file is read in the system ANSI code page. A read error is logged and
                     // counts as not installed.
-                    array = File.ReadAllLines(text3, Encoding.Default);
+                    lines = File.ReadAllLines(tempPath, Encoding.Default);
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    Logger.log_error(ex2.Message, -1, Name, "check_has_install_instant_connect");
+                    Logger.log_error(ex.Message, -1, Name, "check_has_install_instant_connect");
                 }
-                if (array == null || array.Length == 0)
+                if (lines == null || lines.Length == 0)
                 {
                     result = false;
                 }
@@ -590,7 +590,7 @@ namespace IC_Link_Status
                     // The app counts as installed only when the first line of the pulled file is
                     // "no" (trimmed, any case) and the ps output matches Package. Package is used
                     // as a regex, so its dots match any character.
-                    if (array[0].Trim().ToLower() == "no")
+                    if (lines[0].Trim().ToLower() == "no")
                     {
                         if (Regex.IsMatch(output.ToString(), app_.Package))
                         {
@@ -607,7 +607,7 @@ namespace IC_Link_Status
                     }
                     try
                     {
-                        File.Delete(text3);
+                        File.Delete(tempPath);
                     }
                     catch
                     {

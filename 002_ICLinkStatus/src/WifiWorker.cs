@@ -20,19 +20,19 @@ namespace IC_Link_Status
 			{
 				return;
 			}
-			string serial            = (string)arguments[0];
-			string timer_group       = (string)arguments[1];
-			string lbl_wifi_ssid     = (string)arguments[2];
-			string lbl_wifi_password = (string)arguments[3];
-			string lbl_wifi_auth     = (string)arguments[4];
+			string ssid           = (string)arguments[0];
+			string key            = (string)arguments[1];
+			string folder         = (string)arguments[2];
+			string authentication = (string)arguments[3];
+			string encryption     = (string)arguments[4];
 			bool result = false;
 			try
 			{
-				result = WifiHelper.connect_by_no_encryption(serial, timer_group, lbl_wifi_ssid ,lbl_wifi_password,lbl_wifi_auth);
+				result = WifiHelper.connect_by_no_encryption(ssid, key, folder, authentication, encryption);
 				if (result)
 				{
 					// The profile is saved only after a successful connect.
-					WifiHelper.dump_profile(serial, lbl_wifi_ssid);
+					WifiHelper.dump_profile(ssid, folder);
 				}
 			}
 			catch(Exception e)
