@@ -123,7 +123,7 @@ namespace IC_Link_Status
 
             // The path is quoted so that a directory with spaces survives cmd parsing. For
             // example, "C:\My Tools" becomes "\"C:\My Tools\adb\"". It must be set before the
-            // probe thread started at 168 and before the first insert event.
+            // probe thread started below and before the first insert event.
             this.adbCommandBegin = string.Format("\"{0}\\adb\"", this.ADBPath);
 
             //ADB device 
@@ -331,7 +331,7 @@ namespace IC_Link_Status
                 try
                 {
                     // The watcher is stopped while drives are scanned, so events raised during the
-                    // scan do not queue more handlers. It is restarted at 331.
+                    // scan do not queue more handlers. It is restarted after the scan.
                     watcher.Stop();
                     ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive");
                     foreach (ManagementObject drive in searcher.Get())
@@ -367,7 +367,7 @@ namespace IC_Link_Status
 
             lock (this)
             {
-                // In this handler the restart at 393 comes after the catch, so the watcher resumes
+                // In this handler the restart comes after the catch, so the watcher resumes
                 // even when the scan throws.
                 watcher.Stop();
                 try
