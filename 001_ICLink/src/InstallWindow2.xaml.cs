@@ -323,14 +323,14 @@ namespace IC_Link
 
       bool isSuccess = false;
       string pattern = @"(Success|Failure)";
-      string cmdFail = string.Format("{0} uninstall {1}", adbCommandBegin, app_.Package);
-      int indexFail = commandResult.IndexOf(cmdFail);
+      string cmdUninstall = string.Format("{0} uninstall {1}", adbCommandBegin, app_.Package);
+      int indexUninstall = commandResult.IndexOf(cmdUninstall);
       // The reply is the text between the echoed uninstall command and the next occurrence of the
       // adb path. If no later occurrence is found, the result counts as not successful.
-      int iIndexEnd = commandResult.IndexOf(app_.ADBPath, indexFail + cmdFail.Length);
+      int iIndexEnd = commandResult.IndexOf(app_.ADBPath, indexUninstall + cmdUninstall.Length);
       if (iIndexEnd != -1)
       {
-        string reply = commandResult.Substring(indexFail, iIndexEnd - indexFail);
+        string reply = commandResult.Substring(indexUninstall, iIndexEnd - indexUninstall);
         if (Regex.IsMatch(reply, pattern))
         {
           Match m = Regex.Match(reply, pattern);
